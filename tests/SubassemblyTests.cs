@@ -13,6 +13,7 @@ public class SubassemblyTests
     const string Values = " CH_DE_Kabel__mehrfach_V2020 6f2be9940d9f4af5bdfa74624e6dd46f 13.0.613.0\n";
     static readonly string Built = AppDomain.CurrentDomain.BaseDirectory;
     readonly string host = Fresh(), sub = Fresh();
+    string Template => Path.Combine(host, "ProxyDllTemplate.tpl");
 
     public SubassemblyTests()
     {
@@ -51,5 +52,41 @@ public class SubassemblyTests
         Assert.Equal(string.Concat(new[] { "GetLogicalNames", "GetInputParameters", "GetOutputParameters", "Draw" }.Select(call => call + Values)), output);
         Assert.True(File.Exists(Path.Combine(sub, Proxy)));
         Assert.False(File.Exists(Path.Combine(host, Proxy)));
+    }
+
+    [Theory]
+    [InlineData(60, " rebuilt\n")]
+    [InlineData(0, Values)]
+    [InlineData(null, Values)]
+    public void LaterRunRebuildsProxyOnlyFromNewerTemplate(int? templateSecondsNewer, string expected)
+    {
+        Run();
+        File.WriteAllText(Template, File.ReadAllText(Template).Replace("\" %SubassemblyClassName_Proxy% %XamlFileName_Proxy% %Version_Proxy%\"", "\" rebuilt\""));
+        var built = new DateTime(2026, 1, 1);
+        File.SetLastWriteTime(Path.Combine(sub, Proxy), built);
+        if (templateSecondsNewer == null) File.Delete(Template);
+        else File.SetLastWriteTime(Template, built.AddSeconds(templateSecondsNewer.Value));
+
+        var (code, output, error) = Run();
+
+        Assert.True(code == 0, error);
+        Assert.EndsWith("Draw" + expected, output);
+    }
+
+    [Theory]
+    [InlineData("no template", "ProxyDllTemplate.tpl")]
+    [InlineData("template that does not compile", "Failed to compile assembly from source!")]
+    [InlineData("proxy without the expected type", "NullReferenceException")]
+    public void RunFails(string fault, string expected)
+    {
+        if (fault == "template that does not compile") File.WriteAllText(Template, "not C#");
+        else File.Delete(Template);
+        if (fault == "proxy without the expected type") File.Copy(Path.Combine(host, "Host.exe"), Path.Combine(sub, Proxy));
+
+        var (code, output, error) = Run();
+
+        Assert.NotEqual(0, code);
+        Assert.Equal("", output);
+        Assert.Contains(expected, error);
     }
 }
