@@ -4,6 +4,7 @@ namespace Subassembly
     using System.CodeDom.Compiler;
     using Microsoft.CSharp;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Windows.Forms;
 
@@ -102,7 +103,7 @@ namespace Subassembly
 
         private static void InitializeMethods(string dllFile)
         {
-            // Any load failure is swallowed, which leaves the method fields and the proxy null.
+            // Any load failure is passed on, so the type initializer fails with its real cause.
             try
             {
                 //Initialize methods and Proxy
@@ -120,6 +121,7 @@ namespace Subassembly
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -137,7 +139,7 @@ namespace Subassembly
                 CompilerResults results = provider.CompileAssemblyFromSource(_compilerParameters, sourceCodes);
                 if (results.Errors.HasErrors)
                 {
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
                 }
             }
         }

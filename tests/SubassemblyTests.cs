@@ -76,7 +76,7 @@ public class SubassemblyTests
     [Theory]
     [InlineData("no template", "ProxyDllTemplate.tpl")]
     [InlineData("template that does not compile", "Failed to compile assembly from source!")]
-    [InlineData("proxy without the expected type", "NullReferenceException")]
+    [InlineData("proxy without the expected type", "TypeLoadException")]
     public void RunFails(string fault, string expected)
     {
         if (fault == "template that does not compile") File.WriteAllText(Template, "not C#");
