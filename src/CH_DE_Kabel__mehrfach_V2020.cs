@@ -49,11 +49,11 @@ namespace Subassembly
                 // Without the template, an existing proxy is used as it is, however old.
                 if (File.Exists(sourceCodeTpl))
                 {
-                    DateTime tplModified = File.GetLastWriteTime(proxyDllFileFullPath);
-                    DateTime proxyDllModified = File.GetLastWriteTime(sourceCodeTpl);
+                    DateTime proxyDllModified = File.GetLastWriteTime(proxyDllFileFullPath);
+                    DateTime tplModified = File.GetLastWriteTime(sourceCodeTpl);
                     // Regenerate only when the proxy's last write time is earlier than the
                     // template's. Equal times keep the existing proxy.
-                    if (tplModified < proxyDllModified)
+                    if (proxyDllModified < tplModified)
                     {
                         needToGenerateNewDll = true;
                     }
