@@ -34,7 +34,7 @@ namespace Subassembly
 
             string thisAppDir = Path.GetDirectoryName(Application.ExecutablePath);
             string sourceCodeTpl = Path.Combine(thisAppDir, "ProxyDllTemplate.tpl");
-            //01. Check whether current folder contains the Proxy Dll file, then load it.
+            //Check whether current folder contains the Proxy Dll file, then load it.
             //If the Proxy Dll is older than the template file, then re-generate it.
             bool needToGenerateNewDll = false;
             // A missing proxy always leads to a rebuild, so the template must exist in that case
