@@ -77,14 +77,7 @@ namespace Subassembly
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.613.0");
 
                 //Specify the assemblies to reference
-                string System_Windows_Forms_dll = "System.Windows.Forms.dll";
-                string Microsoft_CSharp_dll = "Microsoft.CSharp.dll";
-                string System_dll = "System.dll";
-
-                string[] referencedAssemblies = new string[3];
-                referencedAssemblies[0] = System_Windows_Forms_dll;
-                referencedAssemblies[1] = Microsoft_CSharp_dll;
-                referencedAssemblies[2] = System_dll;
+                string[] referencedAssemblies = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 // The old proxy is removed first so the compiler writes a fresh file and its write
                 // time becomes newer than the template's.
